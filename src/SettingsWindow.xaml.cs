@@ -88,6 +88,8 @@ namespace ManaRing.Views
                     {
                         Name = item.Name,
                         FilePath = item.FilePath,
+                        Arguments = item.Arguments,
+                        WorkingDirectory = item.WorkingDirectory,
                         IconPath = item.IconPath,
                         TransparentBackground = item.TransparentBackground
                     });
@@ -287,12 +289,14 @@ namespace ManaRing.Views
         private void UpdateItemFields()
         {
             // Guard needed here: each text box assignment raises ItemField_TextChanged, which
-            // copies all three boxes into the item. Without it, setting ItemNameBox first would
-            // write the previous item's file and icon paths into the newly selected item.
+            // copies all the item boxes into the item. Without it, setting ItemNameBox first would
+            // write the previous item's paths and arguments into the newly selected item.
             _updating = true;
             var item = SelectedItem;
             ItemNameBox.Text = item == null ? "" : item.Name;
             FilePathBox.Text = item == null ? "" : item.FilePath;
+            ArgumentsBox.Text = item == null ? "" : item.Arguments;
+            WorkingDirectoryBox.Text = item == null ? "" : item.WorkingDirectory;
             IconPathBox.Text = item == null ? "" : item.IconPath;
             TransparentBackgroundCheckBox.IsChecked = item != null && item.TransparentBackground;
             IconPreview.Source = item == null ? null : LauncherIconLoader.Load(item.FilePath, item.IconPath, item.TransparentBackground);
@@ -350,11 +354,13 @@ namespace ManaRing.Views
 
         private void ItemField_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Any of the three boxes stores all three fields at once. Only a name edit redraws the
-            // list, and only a path edit reloads the preview.
+            // Any of the item boxes stores all their fields at once. Only a name edit redraws the
+            // list, and only a file or icon path edit reloads the preview.
             if (_updating || SelectedItem == null) return;
             SelectedItem.Name = ItemNameBox.Text;
             SelectedItem.FilePath = FilePathBox.Text;
+            SelectedItem.Arguments = ArgumentsBox.Text;
+            SelectedItem.WorkingDirectory = WorkingDirectoryBox.Text;
             SelectedItem.IconPath = IconPathBox.Text;
             if (sender == ItemNameBox) ItemsList.Items.Refresh();
             else if (sender == FilePathBox || sender == IconPathBox) IconPreview.Source = LauncherIconLoader.Load(SelectedItem.FilePath, SelectedItem.IconPath, SelectedItem.TransparentBackground);
@@ -560,7 +566,8 @@ namespace ManaRing.Views
         private bool CanDropPath(TextBox textBox, string path)
         {
             if (_applying || string.IsNullOrEmpty(path)) return false;
-            if (path.Length > textBox.MaxLength) return false;
+            // MaxLength 0, the default, means no limit.
+            if (textBox.MaxLength > 0 && path.Length > textBox.MaxLength) return false;
             if (textBox != CenterIconPathBox && SelectedItem == null) return false;
             if (textBox == FilePathBox) return true;
             // UNC paths pass during drag-over without touching the file system; PreviewDrop checks

@@ -9,6 +9,10 @@ namespace ManaRing.Models
         /// </summary>
         public string FilePath { get; set; }
 
+        public string Arguments { get; set; }
+
+        public string WorkingDirectory { get; set; }
+
         /// <summary>
         /// An image file shown instead of the target's shell icon; empty uses the shell icon.
         /// </summary>

@@ -43,6 +43,8 @@ namespace ManaRing.Tests
                     {
                         Name = "アイテム" + p + i,
                         FilePath = @"C:\Tools\tool" + p + i + ".exe",
+                        Arguments = "--page " + p + " --item " + i,
+                        WorkingDirectory = @"C:\Work\" + p + i,
                         IconPath = @"C:\Icons\icon" + p + i + ".png",
                         TransparentBackground = i == 1
                     });
