@@ -106,9 +106,9 @@ namespace ManaRing.Views
             // e.g. 0x41 is "A", and F1–F12 are 0x70–0x7B, so 0x70 - 0x70 + 1 gives "F1" and 0x7B
             // gives "F12".
             keys.Add(new KeyValuePair<string, uint>("Space", 32));
-            for (var key = (uint)0x41; key <= (uint)0x5a; key++) keys.Add(new KeyValuePair<string, uint>(((char)key).ToString(), key));
-            for (var key = (uint)0x30; key <= (uint)0x39; key++) keys.Add(new KeyValuePair<string, uint>(((char)key).ToString(), key));
-            for (var key = (uint)0x70; key <= (uint)0x7b; key++) keys.Add(new KeyValuePair<string, uint>("F" + (key - 0x70 + 1), key));
+            for (var key = 0x41u; key <= 0x5au; key++) keys.Add(new KeyValuePair<string, uint>(((char)key).ToString(), key));
+            for (var key = 0x30u; key <= 0x39u; key++) keys.Add(new KeyValuePair<string, uint>(((char)key).ToString(), key));
+            for (var key = 0x70u; key <= 0x7bu; key++) keys.Add(new KeyValuePair<string, uint>("F" + (key - 0x70 + 1), key));
             HotKeyKeyComboBox.ItemsSource = keys;
         }
 
@@ -132,9 +132,8 @@ namespace ManaRing.Views
             if (HotKeyAltCheckBox.IsChecked == true) modifiers |= 0x0001u;
             if (HotKeyShiftCheckBox.IsChecked == true) modifiers |= 0x0004u;
             _editing.HotKeyModifiers = modifiers;
-            var key = HotKeyKeyComboBox.SelectedValue;
             // If no key is selected, the previously stored key is kept.
-            if (key is uint) _editing.HotKeyKey = (uint)key;
+            if (HotKeyKeyComboBox.SelectedValue is uint key) _editing.HotKeyKey = key;
         }
 
         private void UpdateRingRotationSpeedFields()
