@@ -215,8 +215,8 @@ namespace ManaRing.Views
         {
             // Indexes 1 and 2 are the two rotation directions. Index 0 hides both panels.
             var rotation = MouseGestureComboBox.SelectedIndex == 1 || MouseGestureComboBox.SelectedIndex == 2;
-            RotationSettingsPanel.Visibility = rotation ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            ScreenEdgeSettingsPanel.Visibility = MouseGestureComboBox.SelectedIndex == 3 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            RotationSettingsPanel.Visibility = rotation ? Visibility.Visible : Visibility.Collapsed;
+            ScreenEdgeSettingsPanel.Visibility = MouseGestureComboBox.SelectedIndex == 3 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void MouseGestureComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -558,7 +558,7 @@ namespace ManaRing.Views
         private bool IsIconFile(string path)
         {
             // Case-insensitive. A path without an extension gives "" and is rejected.
-            var extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
+            var extension = Path.GetExtension(path).ToLowerInvariant();
             return extension == ".png" || extension == ".ico" || extension == ".jpg" || extension == ".jpeg" || extension == ".bmp";
         }
 
@@ -621,7 +621,7 @@ namespace ManaRing.Views
                 return;
             }
             _applying = true;
-            ApplyingStatusText.Visibility = System.Windows.Visibility.Visible;
+            ApplyingStatusText.Visibility = Visibility.Visible;
             OkButton.IsEnabled = false;
             CancelButton.IsEnabled = false;
             try
@@ -641,7 +641,7 @@ namespace ManaRing.Views
             finally
             {
                 _applying = false;
-                ApplyingStatusText.Visibility = System.Windows.Visibility.Collapsed;
+                ApplyingStatusText.Visibility = Visibility.Collapsed;
                 OkButton.IsEnabled = true;
                 CancelButton.IsEnabled = true;
             }
