@@ -377,7 +377,7 @@ namespace ManaRing.Views
             // At most two pages; the same limit is repeated in the message text.
             if (_editing.Pages.Count >= 2)
             {
-                MessageBox.Show("ページは最大" + 2 + "個までです。");
+                MessageBox.Show("ページは最大2個までです。");
                 return;
             }
             _editing.Pages.Add(new LauncherPage { Name = "新しいページ" });
@@ -428,7 +428,7 @@ namespace ManaRing.Views
             // At most two items per page.
             if (SelectedPage.Items.Count >= 2)
             {
-                MessageBox.Show("アイテムは1ページ最大" + 2 + "個までです。");
+                MessageBox.Show("アイテムは1ページ最大2個までです。");
                 return;
             }
             SelectedPage.Items.Add(new LauncherItem { Name = "新しいアイテム" });
